@@ -537,7 +537,7 @@ namespace Maestro.CashRegister.App.Updater
                 }
                 if (!string.IsNullOrEmpty(xml))
                 {
-                    Update.UpdateInfoList info = Update.UpdateInfoList.Load(xml);
+                    Update.UpdateInfoList info = Maestro.CashRegister.App.Updater.Update.UpdateInfoList.Load(xml);
                     return info.GetUpdateInfoList();
                 }
             }

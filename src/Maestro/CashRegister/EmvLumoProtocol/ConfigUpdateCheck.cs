@@ -80,9 +80,9 @@ namespace Maestro.CashRegister.EmvLumoProtocol
                     File.Delete(ConfigFileName);
                     File.Copy(ConfigUpdateFileName, ConfigFileName);
                     File.Delete(ConfigUpdateFileName);
-                    // File.Create leaves an empty update file as the "nothing pending" marker; the
-                    // returned stream is not closed here, so the handle stays open.
-                    File.Create(ConfigUpdateFileName);
+                    // File.Create leaves an empty update file as the "nothing pending" marker; its
+                    // stream is closed at once so that the marker is not held open.
+                    File.Create(ConfigUpdateFileName).Close();
                 }
                 else if (File.Exists(OldConfigFileName) && File.Exists(ConfigUpdateFileName) && fiInfo.Length > 0)
                 {
@@ -117,12 +117,12 @@ namespace Maestro.CashRegister.EmvLumoProtocol
                     File.Delete(OldConfigFileName);
                     File.Copy(ConfigUpdateFileName, ConfigFileName);
                     File.Delete(ConfigUpdateFileName);
-                    File.Create(ConfigUpdateFileName);
+                    File.Create(ConfigUpdateFileName).Close();
                 }
                 else if (System.IO.File.Exists(ConfigUpdateFileName) && fiInfo.Length > 0)
                 {
                     File.Copy(ConfigUpdateFileName, ConfigFileName);
-                    File.Create(ConfigUpdateFileName);
+                    File.Create(ConfigUpdateFileName).Close();
                 }
             }
             catch (Exception ex)

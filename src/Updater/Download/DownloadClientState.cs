@@ -1,0 +1,14 @@
+namespace Maestro.CashRegister.App.Updater.Download
+{
+    public enum DownloadClientState
+    {
+        Idle,
+        Connecting,
+        Sending,
+        WaitingResponse,
+        Receiving,
+        Error,
+        Completed,
+        Cancel
+    }
+}
