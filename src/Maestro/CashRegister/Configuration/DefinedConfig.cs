@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 namespace Maestro.CashRegister.Configuration
@@ -8,7 +9,7 @@ namespace Maestro.CashRegister.Configuration
     /// </summary>
     internal static class DefinedConfig
     {
-        internal static System.Configuration.Configuration Open(string fileName)
+        private static System.Configuration.Configuration Open(string fileName)
         {
             ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
             fileMap.ExeConfigFilename = fileName;
@@ -22,6 +23,16 @@ namespace Maestro.CashRegister.Configuration
         {
             T section = Open(fileName).GetSection(sectionName) as T;
             return section != null && section.ElementInformation.IsPresent ? section : null;
+        }
+
+        /// <summary>
+        /// Sets the section's values in the file; the rest of the file is kept.
+        /// </summary>
+        internal static void SaveSection<T>(string fileName, string sectionName, Action<T> setValues) where T : ConfigurationSection
+        {
+            System.Configuration.Configuration config = Open(fileName);
+            setValues((T)config.GetSection(sectionName));
+            config.Save(ConfigurationSaveMode.Modified);
         }
     }
 }

@@ -21,10 +21,7 @@ namespace Maestro.CashRegister.Configuration
 
         public static void SaveDefinedConfigSection(string fileName, string maestroFilePath)
         {
-            System.Configuration.Configuration config = DefinedConfig.Open(fileName);
-            EventHandlerSection section = (EventHandlerSection)config.GetSection(SectionName);
-            section.MaestroFilePath = maestroFilePath;
-            config.Save(ConfigurationSaveMode.Modified);
+            DefinedConfig.SaveSection<EventHandlerSection>(fileName, SectionName, section => section.MaestroFilePath = maestroFilePath);
         }
 
         [ConfigurationProperty("maestroFilePath", IsRequired = true)]

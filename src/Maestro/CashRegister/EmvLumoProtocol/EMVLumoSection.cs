@@ -20,13 +20,13 @@ namespace Maestro.CashRegister.EMVLumoProtocol.Configuration
         /// </summary>
         public static void SaveDefinedConfigSection(string fileName, string maestroFilePath, string emvLumoDevice, int waitingTime, int logLevel, string comPort)
         {
-            System.Configuration.Configuration config = DefinedConfig.Open(fileName);
-            EMVLumoSection section = (EMVLumoSection)config.GetSection(SectionName);
-            section.EMVLumoDevice = emvLumoDevice;
-            section.WaitingTime = waitingTime;
-            section.LogLevel = logLevel;
-            section.ComPort = comPort;
-            config.Save(ConfigurationSaveMode.Modified);
+            DefinedConfig.SaveSection<EMVLumoSection>(fileName, SectionName, section =>
+            {
+                section.EMVLumoDevice = emvLumoDevice;
+                section.WaitingTime = waitingTime;
+                section.LogLevel = logLevel;
+                section.ComPort = comPort;
+            });
         }
 
         [ConfigurationProperty("emvLumoDevice", IsRequired = true)]

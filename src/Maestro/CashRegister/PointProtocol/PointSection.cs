@@ -23,20 +23,20 @@ namespace Maestro.CashRegister.PointProtocol.Configuration
             string serialPortName, int serialPortBaudRate, int serialPortDataBits, string serialPortParity, string serialPortStopBits,
             int serialPortReadTimeout, int serialPortWriteTimeout, int waitingTime, int logLevel)
         {
-            System.Configuration.Configuration config = DefinedConfig.Open(fileName);
-            PointSection section = (PointSection)config.GetSection(SectionName);
-            section.CashRegisterNumber = cashRegisterNumber;
-            section.MerchantIdNumber = merchantIdNumber;
-            section.SerialPortName = serialPortName;
-            section.SerialPortBaudRate = serialPortBaudRate;
-            section.SerialPortDataBits = serialPortDataBits;
-            section.SerialPortParity = serialPortParity;
-            section.SerialPortStopBits = serialPortStopBits;
-            section.SerialPortReadTimeout = serialPortReadTimeout;
-            section.SerialPortWriteTimeout = serialPortWriteTimeout;
-            section.WaitingTime = waitingTime;
-            section.LogLevel = logLevel;
-            config.Save(ConfigurationSaveMode.Modified);
+            DefinedConfig.SaveSection<PointSection>(fileName, SectionName, section =>
+            {
+                section.CashRegisterNumber = cashRegisterNumber;
+                section.MerchantIdNumber = merchantIdNumber;
+                section.SerialPortName = serialPortName;
+                section.SerialPortBaudRate = serialPortBaudRate;
+                section.SerialPortDataBits = serialPortDataBits;
+                section.SerialPortParity = serialPortParity;
+                section.SerialPortStopBits = serialPortStopBits;
+                section.SerialPortReadTimeout = serialPortReadTimeout;
+                section.SerialPortWriteTimeout = serialPortWriteTimeout;
+                section.WaitingTime = waitingTime;
+                section.LogLevel = logLevel;
+            });
         }
 
         [ConfigurationProperty("cashRegisterNumber", IsRequired = true)]
