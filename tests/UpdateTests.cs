@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using Maestro.CashRegister.App.Update;
 using Maestro.CashRegister.App.Updater;
 using Maestro.CashRegister.App.Updater.Download;
@@ -114,6 +115,20 @@ namespace Maestro.CashRegister.App.Tests
             DownloadClientEventArgs missing = Download(info).Last();
             Assert.Equal(DownloadClientState.Error, missing.State);
             Assert.Contains("404", missing.Error);
+        }
+
+        [Fact]
+        public void Manifest_EntryWithoutNameInfoOrEdition_IsWrittenAndReadBack()
+        {
+            UpdateInfoList list = new UpdateInfoList();
+            list.UpdateInfos.Add(new UpdateInfo { LatestVersion = new Version(1, 2, 3) });
+            StringWriter xml = new StringWriter();
+            new XmlSerializer(typeof(UpdateInfoList)).Serialize(xml, list);
+
+            UpdateInfo read = UpdateInfoList.Load(xml.ToString()).GetUpdateInfoList().Single();
+            Assert.Equal(new Version(1, 2, 3), read.LatestVersion);
+            Assert.Null(read.Info);
+            Assert.Null(read.SoftwareVersion);
         }
 
         /// <summary>

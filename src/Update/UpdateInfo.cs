@@ -26,7 +26,7 @@ namespace Maestro.CashRegister.App.Update
 
         //strings are used for serialization
         [XmlElement(DataType = "string", Order = 1, ElementName = "SoftwareName")]
-        public string SoftwareNameString { get { return SoftwareName.ToString(); } set { SoftwareName = value; } }
+        public string SoftwareNameString { get { return SoftwareName; } set { SoftwareName = value; } }
 
         /// <summary>
         /// Order values fix the element sequence, so the XML must list elements in this order to
@@ -79,13 +79,13 @@ namespace Maestro.CashRegister.App.Update
         {
             get
             {
-                return Info.ToString();
+                return Info;
             }
             set { Info = value; }
         }
 
         [XmlElement(DataType = "string", Order = 10, ElementName = "SoftwareVersion")]
-        public string SoftwareVersionString { get { return SoftwareVersion.ToString(); } set { SoftwareVersion = value; } }
+        public string SoftwareVersionString { get { return SoftwareVersion; } set { SoftwareVersion = value; } }
 
         [XmlIgnore]
         public System.Version InstalledVersion
