@@ -192,7 +192,7 @@ namespace Maestro.CashRegister.App.Updater
                         }
                     }
 
-                    if (!listView.SelectedItems[0].SubItems[(int)ListviewIndex.Status].Text.Equals(StatusTypes.Ok))
+                    if (!listView.SelectedItems[0].SubItems[(int)ListviewIndex.Status].Text.Equals(StatusTypes.Ok.ToString()))
                     {
                         UpdateInfo info = listView.SelectedItems[0].Tag as UpdateInfo;
 
@@ -302,7 +302,8 @@ namespace Maestro.CashRegister.App.Updater
                 {
                     SetUiLock(false);
                 }
-                if (runThisInstaller) { startInstaller(info); }
+                if (runThisInstaller && previousState == Download.DownloadClientState.Completed) { startInstaller(info); }
+                runThisInstaller = false;
             }
         }
 
@@ -311,7 +312,7 @@ namespace Maestro.CashRegister.App.Updater
             try
             {
                 if (e == null) throw new ArgumentNullException("e");
-                if (e.State == previousState)
+                if (e.State == previousState && e.State != Download.DownloadClientState.Receiving)
                 {
                     return;
                 }
@@ -432,10 +433,12 @@ namespace Maestro.CashRegister.App.Updater
             }
             else if (percentDone > 100)
             {
+                progressBar.Style = ProgressBarStyle.Continuous;
                 progressBar.Value = 100;
             }
             else
             {
+                progressBar.Style = ProgressBarStyle.Continuous;
                 progressBar.Value = percentDone;
             }
         }
@@ -457,7 +460,10 @@ namespace Maestro.CashRegister.App.Updater
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString(), Resources.Resource1.ErrorMsgTitle);
+            }
 
             runThisInstaller = false;
         }

@@ -64,7 +64,8 @@ namespace Maestro.CashRegister.App.Updater.Download
 
         /// <summary>
         /// Saves the file at url into the folder as response.FileName, raising ProcessChanged as
-        /// it goes; Completed when its MD5 is the manifest's, else Error.
+        /// it goes (Receiving once a whole percent); Completed when its MD5 is the manifest's, else
+        /// Error.
         /// </summary>
         public void DownloadFile(IDownloadResponse response)
         {
@@ -87,11 +88,16 @@ namespace Maestro.CashRegister.App.Updater.Download
 
                     byte[] buffer = new byte[BufferSize];
                     int read;
+                    long reportedPercent = -1;
                     while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         output.Write(buffer, 0, read);
                         processed += read;
-                        OnProcessChanged(DownloadClientState.Receiving, response, total, processed, watch, string.Empty);
+                        // Once a whole percent: UpdateForm pauses on each Receiving to show it.
+                        long percent = total > 0 ? processed * 100 / total : 0;
+                        if (percent != reportedPercent)
+                            OnProcessChanged(DownloadClientState.Receiving, response, total, processed, watch, string.Empty);
+                        reportedPercent = percent;
                     }
                 }
             }
