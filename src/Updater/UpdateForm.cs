@@ -40,12 +40,11 @@ namespace Maestro.CashRegister.App.Updater
 
             try
             {
-                Maestro.CashRegister.Configuration.UpdateSection config = Maestro.CashRegister.Configuration.UpdateSection.GetConfig();
-                appconfig = config;
+                appconfig = Maestro.CashRegister.Configuration.UpdateSection.GetConfig();
 
                 toolStripStatusLabel1.Text = string.Empty;
                 this.Text = string.Format(Resources.Resource1.UpdateFormTitleDownloadFolder, appconfig.DownloadPath);
-                downloadUpdateInfos = UpdatesFromServer(config.SoftwareVersion);
+                downloadUpdateInfos = UpdatesFromServer(appconfig.SoftwareVersion);
 
                 addHeadersToListView();
 
@@ -119,7 +118,7 @@ namespace Maestro.CashRegister.App.Updater
             }
             else
             {
-                item.SubItems.Add(new ListViewItem.ListViewSubItem(item, string.Format("v?.?.?")));
+                item.SubItems.Add(new ListViewItem.ListViewSubItem(item, "v?.?.?"));
             }
 
             if (obj.InstalledVersion != null)
@@ -128,7 +127,7 @@ namespace Maestro.CashRegister.App.Updater
             }
             else
             {
-                item.SubItems.Add(new ListViewItem.ListViewSubItem(item, string.Format("v?.?.?")));
+                item.SubItems.Add(new ListViewItem.ListViewSubItem(item, "v?.?.?"));
             }
             if (isdownloaded)
             {
@@ -201,7 +200,7 @@ namespace Maestro.CashRegister.App.Updater
                             SetUiLock(true);
                             workerThread = new Thread(worker);
                             workerThread.Name = "DownloadClient";
-                            workerThread.Start((object)info);
+                            workerThread.Start(info);
                         }
                     }
                 }
@@ -326,7 +325,7 @@ namespace Maestro.CashRegister.App.Updater
                 }
                 else
                 {
-                    percent = ((double)e.ProcessedBytes / (double)e.TotalBytes) * 100;
+                    percent = (double)e.ProcessedBytes / e.TotalBytes * 100;
                 }
 
                 switch (e.State)
@@ -513,7 +512,6 @@ namespace Maestro.CashRegister.App.Updater
         {
             // Get the List from The File Server
             string xml = string.Empty;
-            Update.UpdateInfoList list;
 
             try
             {
@@ -543,8 +541,7 @@ namespace Maestro.CashRegister.App.Updater
                 }
                 if (!string.IsNullOrEmpty(xml))
                 {
-                    Update.UpdateInfoList info = Maestro.CashRegister.App.Updater.Update.UpdateInfoList.Load(xml);
-                    return info.GetUpdateInfoList();
+                    return Maestro.CashRegister.App.Updater.Update.UpdateInfoList.Load(xml).GetUpdateInfoList();
                 }
             }
             catch (Exception ex)
@@ -552,8 +549,7 @@ namespace Maestro.CashRegister.App.Updater
                 throw new Maestro.CashRegister.App.Updater.Update.ManifestException(ex.ToString());
             }
 
-            list = new Update.UpdateInfoList();
-            return list.GetUpdateInfoList();
+            return new Update.UpdateInfoList().GetUpdateInfoList();
         }
 
         private List<UpdateInfo> UpdatesFromServer(string softwareVersion)
@@ -564,9 +560,7 @@ namespace Maestro.CashRegister.App.Updater
                 Version installedVersion = null;
                 string installedFile = string.Empty;
 
-                List<UpdateInfo> getUpdateInfoList = GetManifestList();
-
-                foreach (UpdateInfo obj in getUpdateInfoList)
+                foreach (UpdateInfo obj in GetManifestList())
                 {
                     if (obj.SoftwareName == (Environment.Is64BitProcess ? "Maestro Emv Poller 64 bit" : "Maestro Emv Poller 32 bit") && obj.SoftwareVersion == softwareVersion)
                     {
@@ -610,11 +604,7 @@ namespace Maestro.CashRegister.App.Updater
             // returns null if the version could not be determined
             if (System.IO.File.Exists(path))
             {
-                System.Reflection.Assembly asm = System.Reflection.Assembly.ReflectionOnlyLoadFrom(path);
-                System.Reflection.AssemblyName asmName = asm.GetName();
-                Version asmVersion = asmName.Version;
-
-                return asmVersion;
+                return System.Reflection.Assembly.ReflectionOnlyLoadFrom(path).GetName().Version;
             }
             return null;
         }
