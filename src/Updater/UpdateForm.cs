@@ -467,18 +467,18 @@ namespace Maestro.CashRegister.App.Updater
             runThisInstaller = false;
         }
 
-        private delegate void SetControllerStateDelegate(string serviceStatusText);
-        private void SetStatus(string serviceStatusText)
+        private delegate void SetStatusTextDelegate(string statusText);
+        private void SetStatus(string statusText)
         {
-            if (serviceStatusText == null) throw new ArgumentNullException("statusText");
+            if (statusText == null) throw new ArgumentNullException("statusText");
 
             if (this.InvokeRequired)
             {
-                this.Invoke(new SetControllerStateDelegate(SetStatus), new object[] { serviceStatusText });
+                this.Invoke(new SetStatusTextDelegate(SetStatus), new object[] { statusText });
             }
             else
             {
-                toolStripStatusLabel1.Text = serviceStatusText;
+                toolStripStatusLabel1.Text = statusText;
             }
         }
 
@@ -515,18 +515,18 @@ namespace Maestro.CashRegister.App.Updater
 
             try
             {
-                string ex = string.Empty;
+                string error = string.Empty;
 
                 // Check if DownloadServerAddress is connected
-                if (Maestro.CashRegister.App.Updater.Download.DownloadClient.IsHttpConnected(appconfig.DownloadUrl + appconfig.DownloadFile, out ex))
+                if (Maestro.CashRegister.App.Updater.Download.DownloadClient.IsHttpConnected(appconfig.DownloadUrl + appconfig.DownloadFile, out error))
                 {
-                    ex = string.Empty;
+                    error = string.Empty;
 
                     // Download List from the server
                     using (Maestro.CashRegister.App.Updater.Download.DownloadClient client = new Maestro.CashRegister.App.Updater.Download.DownloadClient(appconfig.DownloadUrl, Path.GetTempPath()))
                     {
-                        xml = client.DownloadFile(appconfig.DownloadFile, out ex);
-                        if (!string.IsNullOrEmpty(ex))
+                        xml = client.DownloadFile(appconfig.DownloadFile, out error);
+                        if (!string.IsNullOrEmpty(error))
                         {
                             LogWriter.Instance.WriteToLog("Virhe ladattaessa päivityslistaa!\n\nTarkista verkkoyhteys sekä palomuurin asetukset!", LogWriter.LogLevelType.Information, false);
                         }
@@ -534,7 +534,7 @@ namespace Maestro.CashRegister.App.Updater
                 }
                 else
                 {
-                    if (!string.IsNullOrEmpty(ex))
+                    if (!string.IsNullOrEmpty(error))
                     {
                         LogWriter.Instance.WriteToLog("Virhe tarkistettaessa päivitystä!\n\nTarkista verkkoyhteys sekä palomuurin asetukset!", LogWriter.LogLevelType.Information, false);
                     }
