@@ -185,8 +185,6 @@ namespace Maestro.CashRegister.App
 
                     UpdateSection updateSection = UpdateSection.GetConfig();
 
-                    string[] errorFiles;
-                    
                     // Only this exact setting value turns on the automatic check; any other value
                     // means manual checking.
                     if (updateSection.AutomaticUpdate.Equals("Automaattinen"))
@@ -228,7 +226,7 @@ namespace Maestro.CashRegister.App
                     poller = new MaestroFilePoller();
                     // Files left over from an earlier run are returned so each unfinished sale is
                     // resumed before watching for new ones.
-                    errorFiles = poller.PollTransactionFiles();
+                    string[] errorFiles = poller.PollTransactionFiles();
 
                     if (errorFiles.Length > 0)
                     {
@@ -394,7 +392,7 @@ namespace Maestro.CashRegister.App
                 var windowHandle = new System.Windows.Interop.WindowInteropHelper(win).Handle;
                 // The continuation runs on a thread pool thread, so the close goes through the
                 // native message instead of touching the WPF window directly.
-                Task.Delay((int)timeout.TotalMilliseconds).ContinueWith(_ => NativeMethods.SendMessage(windowHandle, 0x10, IntPtr.Zero, IntPtr.Zero));
+                Task.Delay(timeout).ContinueWith(_ => NativeMethods.SendMessage(windowHandle, 0x10, IntPtr.Zero, IntPtr.Zero));
 
                 return win;
             }
@@ -418,13 +416,9 @@ namespace Maestro.CashRegister.App
                 Telemetry.Instance.Context.Properties["Version"] = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 Telemetry.Instance.Context.Component.Version = us.SoftwareVersion + " " + Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
-                MainWindow.EmvPollerApplicationContext emvPollerForm;
-
-                EmvLumoProtocol.ConfigUpdateCheck configUpdate;
-                configUpdate = new EmvLumoProtocol.ConfigUpdateCheck();
                 // Settings must be migrated before anything reads config, including the
                 // second-instance check and the poller start.
-                configUpdate.CheckConfig();
+                new EmvLumoProtocol.ConfigUpdateCheck().CheckConfig();
 
                 if (MainWindow.PriorProcess() != null)
                 {
@@ -491,7 +485,7 @@ namespace Maestro.CashRegister.App
                 {
                     App app = new App();
                     app.InitializeComponent();
-                    emvPollerForm = new MainWindow.EmvPollerApplicationContext();
+                    new MainWindow.EmvPollerApplicationContext();
                     app.Run();
                 }
             }

@@ -47,8 +47,7 @@ namespace Maestro.CashRegister.App.Update
             {
                 try
                 {
-                    System.Version parsedVersion = new System.Version(value);
-                    LatestVersion = parsedVersion;
+                    LatestVersion = new System.Version(value);
                 }
                 catch
                 {
